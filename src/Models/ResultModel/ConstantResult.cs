@@ -1,0 +1,11 @@
+using System.Web;
+
+namespace obdalia.Models.ResultModel
+{
+    public class ConstantResult
+    {
+        public string telephone;
+
+        public string technical;
+    }
+}

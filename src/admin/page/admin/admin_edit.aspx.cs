@@ -1,0 +1,162 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Common;
+using Model;
+using System.Data.SqlClient;
+using Common.API;
+using Common.Define;
+using OperatorType = Common.Define.Configure.OperatorType;
+using ChooseItem = Common.Define.Configure.ChooseItem;
+
+namespace obdalia.admin.page.admin
+{
+    public partial class admin_edit : BasePage
+    {
+        private BaseDao<Sys_Admin> baseDao = new BaseDao<Sys_Admin>();
+        private BaseDao<Sys_Role> roleBaseDao = new BaseDao<Sys_Role>();
+
+        private int editId = 0;
+        private bool isCheck = true;
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            ///权限判断 
+            CheckRole(isCheck);
+            editId = string.IsNullOrEmpty(Request.QueryString["editId"]) ? 0 : Convert.ToInt32(Request.QueryString["editId"]);
+           
+            if (!IsPostBack)
+            {
+                Bind();
+            }
+        }
+       
+        /// <summary>
+        /// 页面初始化数据绑定
+        /// </summary>
+        private void Bind()
+        {
+            try
+            {
+                var roleList = roleBaseDao.GetListBySql("select * from Sys_Role");
+                ddlRoleId.DataSource = roleList;
+                ddlBind(ddlRoleId, "roleName", "id", ChooseItem.select.ToString());
+
+                //编辑时绑定的值
+                if (editId!= 0)
+                {
+                    Sys_Admin userCar = baseDao.GetById(editId);
+                    BindHelper.EntityBindingToControls(userCar, Page.Controls);
+                    //解密密码
+                    txtPassword.Attributes.Add("Value", EncryPassword.Decrypt(userCar.password));
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog(this.GetType(), ex);
+                PageHelper.Alert("错误！", "页面初始化失败，请重试！");
+            }
+        }
+        /// <summary>
+        /// 保存
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        protected void btnSubmit_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                Sys_Admin selectCompany = new Sys_Admin() { adminName = txtAdminName.Text.Trim() };
+                Sys_Admin checkPwd = baseDao.GetEntityByQuery(selectCompany);
+                Sys_Admin editcompany = null;
+               
+                //添加时
+                if (editId == 0)
+                {
+                    //权限判断 新增
+                    if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.add).ToString()))
+                    {
+                        if (checkPwd == null)
+                        {
+                            editcompany = new Sys_Admin();
+                            SetValue(editcompany);
+                            bool result = baseDao.Insert(editcompany);
+                            if (result)
+                            {
+                                SetLog.SetOperLog<Sys_Admin>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(),
+                                    "管理员编辑页面", (int)OperatorType.add, editcompany, null, null);//操作记录     
+                                string url = HttpContext.Current.Request.Url.Query;
+                                Response.Redirect("admin_list.aspx" + url, false);
+                            }
+                            else
+                            {
+                                PageHelper.Alert("提示！", "添加失败！");
+                            }
+                        }
+                        else
+                        {
+                            PageHelper.Alert("提示！", "名称已存在！");
+                        }
+                    }
+                    else
+                    {
+                        PageHelper.Alert("提示！", StatusCodeEnum.PermissionError.GetEnumText());
+                    }
+                }
+
+                else
+                {
+                    //权限判断 编辑
+                    if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.edit).ToString()))
+                    {
+                        Sys_Admin checkRoleName = baseDao.GetById(editId);
+                        ///判断登录名是否已存在
+                        if (checkPwd == null || (checkPwd != null && checkRoleName.adminName == txtAdminName.Text.Trim()))
+                        {
+                            Sys_Admin editcompanySource = Common.Define.BindHelper.CloneV2<Sys_Admin, Sys_Admin>.Trans(checkRoleName);
+                            SetValue(checkRoleName);
+                            bool result = baseDao.Update(checkRoleName);
+                            if (result)
+                            {
+                                SetLog.SetOperLog<Sys_Admin>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(),
+                                    "管理员编辑页面", (int)OperatorType.edit, checkRoleName, editcompanySource, null);//后台操作记录 
+                                string url = HttpContext.Current.Request.Url.Query;
+                                Response.Redirect("admin_list.aspx" + url, false);
+
+                            }
+                            else
+                            {
+                                PageHelper.Alert("提示！", "修改失败！");
+                            }
+                        }
+                        else
+                        {
+                            PageHelper.Alert("提示！", "名称已存在！");
+                        }
+
+                    }
+                    else
+                    {
+                        PageHelper.Alert("提示！", StatusCodeEnum.PermissionError.GetEnumText());
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.ErrorLog(this.GetType(), ex);
+                PageHelper.Alert("错误！", "保存失败，请重试！");
+            }
+        }
+        /// <summary>
+        /// 赋值
+        /// </summary>
+        /// <param name="admin"></param>
+        private void SetValue(Sys_Admin admin)
+        {
+            BindHelper.EntityGetFromControls(admin, Page.Controls);
+            //加密密码
+            admin.password = EncryPassword.Encrypt(txtPassword.Text.Trim());
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace obdalia
+{
+    public partial class testClient
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.WebControls.TextBox lblVerificationCode;
+    }
+}
