@@ -1,7 +1,5 @@
 using System.Web.Http;
 using System.Net.Http.Formatting;
-using Microsoft.Practices.Unity;
-using DataLib;
 using Common.Define;
 
 namespace obdalia

@@ -2,7 +2,6 @@ using System;
 using System.Web.Http;
 using Common;
 using Common.Define;
-using Common.Entity;
 using Model;
 using obdalia.Models;
 using Common.API;

@@ -13,7 +13,6 @@ using System.Web.Http.Controllers;
 using System.Text;
 using System.IO;
 using System.Collections.Specialized;
-using Swashbuckle.Swagger;
 
 namespace obdalia.Filters
 {

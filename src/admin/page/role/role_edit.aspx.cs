@@ -10,7 +10,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Common.Define;
-using Common.Class;
 using Common.Enum;
 using Common;
 using Model;

@@ -1,0 +1,16 @@
+namespace Model
+{
+    /// <summary>
+    /// 菜单
+    /// </summary>
+    public class Sys_Menu
+    {
+        public int id { get; set; }
+        public string menuSn { get; set; }
+        public string menuName { get; set; }
+        public string menuUrl { get; set; }
+        public string parentSn { get; set; }
+        public int? sort { get; set; }
+        public string buttonIds { get; set; }
+    }
+}
