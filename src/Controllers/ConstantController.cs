@@ -12,6 +12,7 @@ namespace obdalia.Controllers
     /// <summary>
     /// 常量
     /// </summary>
+    [Filters.ApiSecurityFilterPub]
     public class ConstantController : ApiController
     {
         /// <summary>

@@ -16,6 +16,7 @@ namespace obdalia.Controllers
     /// <summary>
     /// 获取openId
     /// </summary>
+    [Filters.ApiSecurityFilter]
     public class GetOpenIdController : ApiController
     {
         BaseDao<User_Users> baseDao = null;

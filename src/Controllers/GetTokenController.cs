@@ -13,6 +13,7 @@ namespace obdalia.Controllers
     /// <summary>
     /// 获取Token
     /// </summary>
+    [Filters.ApiSecurityFilter]
     public class GetTokenController : ApiController
     {
         /// <summary>
