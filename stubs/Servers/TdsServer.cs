@@ -21,7 +21,7 @@ namespace Stubs.Servers
 
         public TdsServer(string dbPath, string schemaPath)
         {
-            connectionString = "Data Source=" + dbPath + ";Version=3;";
+            connectionString = "Data Source=" + dbPath + ";Version=3;Default Timeout=10;";
             if (!File.Exists(dbPath))
             {
                 using (TdsSession session = new TdsSession(null, connectionString))
@@ -45,9 +45,16 @@ namespace Stubs.Servers
                     TcpClient client = listener.AcceptTcpClient();
                     new Thread(() =>
                     {
-                        using (TdsSession session = new TdsSession(client.GetStream(), connectionString))
+                        try
                         {
-                            session.Run();
+                            using (TdsSession session = new TdsSession(client.GetStream(), connectionString))
+                            {
+                                session.Run();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine(ex);
                         }
                         client.Close();
                     }) { IsBackground = true }.Start();
@@ -75,10 +82,6 @@ namespace Stubs.Servers
             writer = new BinaryWriter(output, Encoding.Unicode);
             db = new SqliteConnection(connectionString);
             db.Open();
-            using (SqliteCommand pragma = new SqliteCommand("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=10000;", db))
-            {
-                pragma.ExecuteNonQuery();
-            }
         }
 
         public void Run()

@@ -86,10 +86,11 @@ namespace obdalia.admin.page.role
                                 }
                                 else { PageHelper.Alert("提示！", "添加失败！"); }
                             }
-                            else { PageHelper.Alert("提示！", "权限名称已存在！"); }
+                            else { operatorState = false; PageHelper.Alert("提示！", "权限名称已存在！"); }
                         }
                         else
                         {
+                            operatorState = false;
                             PageHelper.Alert("提示！", ((StatusCodeEnum.NotPermission_1003) as Enum).GetEnumText());
                         }
                     }
@@ -111,10 +112,11 @@ namespace obdalia.admin.page.role
                                 }
                                 else { PageHelper.Alert("提示！", "修改失败！"); }
                             }
-                            else { PageHelper.Alert("提示！", "权限名称已存在！"); }
+                            else { operatorState = false; PageHelper.Alert("提示！", "权限名称已存在！"); }
                         }
                         else
                         {
+                            operatorState = false;
                             PageHelper.Alert("提示！", ((StatusCodeEnum.NotPermission_1003) as Enum).GetEnumText());
                         }
                     }

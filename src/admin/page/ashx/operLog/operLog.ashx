@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="operLog.ashx.cs" Class="obdalia.admin.page.ashx.operLog.operLog" %>

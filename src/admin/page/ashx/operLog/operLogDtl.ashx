@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="operLogDtl.ashx.cs" Class="obdalia.admin.page.ashx.operLog.operLogDtl" %>
