@@ -23,6 +23,7 @@ namespace Swagger.Net
             }
             HttpControllerDescriptor controller = actionContext.ControllerContext.ControllerDescriptor;
             ServicesContainer services = actionContext.ControllerContext.Configuration.Services;
+            IDocumentationProvider documentation = services.GetDocumentationProvider();
             var apis = services.GetApiExplorer().ApiDescriptions
                 .Where(d => d.ActionDescriptor.ControllerDescriptor.ControllerName == controller.ControllerName && !d.Route.Defaults.ContainsKey("enableSwagger"))
                 .Select(d => new
@@ -51,7 +52,7 @@ namespace Swagger.Net
                 apiVersion = "1.0",
                 swaggerVersion = "1.2",
                 resourcePath = "/" + controller.ControllerName,
-                description = services.GetDocumentationProvider() == null ? null : services.GetDocumentationProvider().GetDocumentation(controller),
+                description = documentation == null ? null : documentation.GetDocumentation(controller),
                 apis
             });
         }

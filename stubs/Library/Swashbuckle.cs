@@ -20,7 +20,7 @@ namespace Swashbuckle.Application
     {
         internal string Version = "v1";
         internal string Title = "";
-        internal string XmlCommentsPath;
+        internal Lazy<XmlCommentDocumentationProvider> XmlComments;
 
         public void SingleApiVersion(string version, string title)
         {
@@ -30,7 +30,7 @@ namespace Swashbuckle.Application
 
         public void IncludeXmlComments(string filePath)
         {
-            XmlCommentsPath = filePath;
+            XmlComments = new Lazy<XmlCommentDocumentationProvider>(() => new XmlCommentDocumentationProvider(filePath));
         }
     }
 
@@ -84,7 +84,7 @@ namespace Swashbuckle.Application
     {
         internal static JObject Build(HttpConfiguration config, SwaggerDocsConfig docsConfig, HttpRequestMessage request)
         {
-            XmlCommentDocumentationProvider comments = docsConfig.XmlCommentsPath == null ? null : new XmlCommentDocumentationProvider(docsConfig.XmlCommentsPath);
+            XmlCommentDocumentationProvider comments = docsConfig.XmlComments == null ? null : docsConfig.XmlComments.Value;
             JObject paths = new JObject();
             foreach (ApiDescription api in config.Services.GetApiExplorer().ApiDescriptions.Where(d => !d.Route.Defaults.ContainsKey("enableSwagger")))
             {

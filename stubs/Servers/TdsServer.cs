@@ -302,15 +302,20 @@ namespace Stubs.Servers
                 case 0x6D: // FLTN
                     reader.ReadByte();
                     byte[] value = reader.ReadBytes(reader.ReadByte());
-                    switch (type == 0x26 || type == 0x68 ? value.Length : -value.Length)
+                    if (value.Length == 0)
                     {
-                        case 0: return null;
+                        return null;
+                    }
+                    if (type == 0x6D)
+                    {
+                        return value.Length == 4 ? BitConverter.ToSingle(value, 0) : BitConverter.ToDouble(value, 0);
+                    }
+                    switch (value.Length)
+                    {
                         case 1: return (long)value[0];
                         case 2: return (long)BitConverter.ToInt16(value, 0);
                         case 4: return (long)BitConverter.ToInt32(value, 0);
-                        case 8: return BitConverter.ToInt64(value, 0);
-                        case -4: return (double)BitConverter.ToSingle(value, 0);
-                        default: return BitConverter.ToDouble(value, 0);
+                        default: return BitConverter.ToInt64(value, 0);
                     }
                 case 0xE7: // NVARCHAR
                 case 0xA7: // VARCHAR
@@ -360,6 +365,7 @@ namespace Stubs.Servers
         public void Execute(string sql, Dictionary<string, object> parameters, bool inProc)
         {
             List<string> statements = Split(sql);
+            byte done = (byte)(inProc ? 0xFF : 0xFD);
             for (int i = 0; i < statements.Count; i++)
             {
                 ushort more = (ushort)(i < statements.Count - 1 ? 0x01 : 0);
@@ -380,12 +386,12 @@ namespace Stubs.Servers
                         {
                             using (SqliteDataReader reader = command.ExecuteReader())
                             {
-                                Done((byte)(inProc ? 0xFF : 0xFD), (ushort)(0x10 | more), 0xC1, WriteResults(reader));
+                                Done(done, (ushort)(0x10 | more), 0xC1, WriteResults(reader));
                             }
                         }
                         else
                         {
-                            Done((byte)(inProc ? 0xFF : 0xFD), (ushort)(0x10 | more), 0, Math.Max(command.ExecuteNonQuery(), 0));
+                            Done(done, (ushort)(0x10 | more), 0, Math.Max(command.ExecuteNonQuery(), 0));
                         }
                     }
                 }
@@ -396,13 +402,13 @@ namespace Stubs.Servers
                         throw;
                     }
                     Error(ex.Message);
-                    Done((byte)(inProc ? 0xFF : 0xFD), 0x02, 0, 0);
+                    Done(done, 0x02, 0, 0);
                     return;
                 }
             }
             if (statements.Count == 0)
             {
-                Done((byte)(inProc ? 0xFF : 0xFD), 0, 0, 0);
+                Done(done, 0, 0, 0);
             }
         }
 

@@ -44,7 +44,7 @@ namespace Stubs.Servers
                 case "/sns/jscode2session":
                     string code = request.QueryString["js_code"];
                     json = string.IsNullOrEmpty(code) ? Error(40029, "invalid code")
-                        : "{\"openid\":\"o" + Hash("openid" + code).Substring(0, 27) + "\",\"session_key\":\"" + Hash64("session" + code) + "\"}";
+                        : "{\"openid\":\"o" + Hash("openid" + code).Substring(0, 27) + "\",\"session_key\":\"" + Convert.ToBase64String(Md5("session" + code)) + "\"}";
                     break;
                 case "/cgi-bin/token":
                     string token = Hash(Guid.NewGuid().ToString());
@@ -76,17 +76,14 @@ namespace Stubs.Servers
 
         private static string Hash(string text)
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLower();
-            }
+            return BitConverter.ToString(Md5(text)).Replace("-", "").ToLower();
         }
 
-        private static string Hash64(string text)
+        private static byte[] Md5(string text)
         {
             using (MD5 md5 = MD5.Create())
             {
-                return Convert.ToBase64String(md5.ComputeHash(Encoding.UTF8.GetBytes(text)));
+                return md5.ComputeHash(Encoding.UTF8.GetBytes(text));
             }
         }
 
