@@ -31,6 +31,11 @@ namespace tests
             Assert.Equal(406, (int)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 11, token, body, body, signature: "0")["statusCode"]);
             Assert.Equal(406, (int)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 11, token, "{}", body)["statusCode"]);
             Assert.Equal(408, (int)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 11, token, body, body, timestamp: 1000)["statusCode"]);
+            long future = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds + 86400000;
+            Assert.Equal(408, (int)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 11, token, body, body, timestamp: future)["statusCode"]);
+            string nonce = Guid.NewGuid().ToString("N");
+            Assert.Equal(200, (int)Site.Api(HttpMethod.Post, "api/Constant/GetConstantList", 11, "", "", "", nonce: nonce)["statusCode"]);
+            Assert.Equal(408, (int)Site.Api(HttpMethod.Post, "api/Constant/GetConstantList", 11, "", "", "", nonce: nonce)["statusCode"]);
             Assert.Equal(403, (int)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 99999, token, body, body)["statusCode"]);
             Assert.Equal(400, (int)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 11, token, body, body, signature: "")["statusCode"]);
             Assert.Equal(406, (int)Site.Api(HttpMethod.Post, "api/Constant/GetConstantList", 11, token, "", "")["statusCode"]);
@@ -56,20 +61,27 @@ namespace tests
         }
 
         [Fact]
-        public void Authorization_InsertsOrUpdatesTheUserByOpenId()
+        public void Authorization_InsertsOrUpdatesTheUserByTheOpenIdWeixinGave()
         {
-            string token = Site.Token(13), openId = Guid.NewGuid().ToString("N");
-            Func<string, string, int> authorize = (id, nickName) =>
+            string token = Site.Token(13), code = Guid.NewGuid().ToString("N");
+            Func<string, string> openId = c =>
+            {
+                string body = "{\"code\":\"" + c + "\"}";
+                return (string)JObject.Parse((string)Site.Api(HttpMethod.Post, "api/GetOpenId/GetOpenId", 13, token, body, body)["body"])["openid"];
+            };
+            Func<string, string, JObject> authorize = (id, nickName) =>
             {
                 string body = "{\"openId\":\"" + id + "\",\"nickName\":\"" + nickName + "\"}";
-                JObject result = Site.Api(HttpMethod.Post, "api/GetOpenId/Authorization", 13, token, body, body);
-                Assert.Equal(200, (int)result["statusCode"]);
-                return (int)result["body"];
+                return Site.Api(HttpMethod.Post, "api/GetOpenId/Authorization", 13, token, body, body);
             };
-            int first = authorize(openId, "a");
-            Assert.True(first > 0);
-            Assert.Equal(first, authorize(openId, "b"));
-            Assert.NotEqual(first, authorize(openId + "x", "c"));
+            string first = openId(code);
+            int id1 = (int)authorize(first, "a")["body"];
+            Assert.True(id1 > 0);
+            Assert.Equal(id1, (int)authorize(first, "b")["body"]);
+            Assert.NotEqual(id1, (int)authorize(openId(code + "x"), "c")["body"]);
+            JObject refused = authorize(first, "d");
+            Assert.Equal(1003, (int)refused["statusCode"]);
+            Assert.Equal(0, (int)refused["body"]);
         }
 
         [Fact]
@@ -77,7 +89,7 @@ namespace tests
         {
             JObject list = Site.Api(HttpMethod.Post, "api/Constant/GetConstantList", 14, "", "", "");
             Assert.Equal(200, (int)list["statusCode"]);
-            Assert.Contains("10000000000", (string)list["body"]);
+            Assert.Equal("Example Software Co.", (string)JObject.Parse((string)list["body"])["technical"]);
             JObject list1 = Site.Api(HttpMethod.Post, "api/Constant/GetConstantList1", 14, "", "", "");
             Assert.Equal("Example Software Co.", (string)list1["body"]["technical"]);
         }

@@ -95,10 +95,10 @@ namespace tests
         /// <summary>
         /// Sends an API request with the headers the security filters read, signed over data unless a signature is given.
         /// </summary>
-        public static JObject Api(HttpMethod method, string path, int staffId, string token, string data, string body = null, long? timestamp = null, string signature = null)
+        public static JObject Api(HttpMethod method, string path, int staffId, string token, string data, string body = null, long? timestamp = null, string signature = null, string nonce = null)
         {
             string time = (timestamp ?? (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds).ToString();
-            string nonce = Guid.NewGuid().ToString("N");
+            nonce = nonce ?? Guid.NewGuid().ToString("N");
             HttpRequestMessage request = new HttpRequestMessage(method, Root + path);
             request.Headers.Add("staffid", staffId.ToString());
             request.Headers.Add("timestamp", time);

@@ -26,7 +26,7 @@ namespace obdalia.Controllers
             string _msg = StatusCodeEnum.OK_200.GetEnumText();
             try
             {
-                result.body = "{\"technical\":Example Software Co.,\"telephone\":10000000000}";
+                result.body = "{\"technical\":\"Example Software Co.\",\"telephone\":10000000000}";
             }
             catch (Exception ex)
             {

@@ -10,6 +10,7 @@ using Common.Client;
 using Model;
 using obdalia.Models.ResultModel;
 using obdalia.Models.QueryModel;
+using Newtonsoft.Json;
 
 namespace obdalia.Controllers
 {
@@ -44,6 +45,12 @@ namespace obdalia.Controllers
                 string url = "https://api.weixin.qq.com/sns/jscode2session?appid=YOUR_APP_ID&secret=YOUR_APP_SECRET&js_code=" + entity.code + "&grant_type=authorization_code";
                 jsonStr = RequestHelper.RequestGet(url);
                 result.body = jsonStr;
+                //记下微信为该工号返回的openId，授权时核对
+                GetOpenIdResult openIdResult = JsonConvert.DeserializeObject<GetOpenIdResult>(jsonStr);
+                if (openIdResult.openId != null)
+                {
+                    HttpRuntime.Cache.Insert("openId" + Request.Headers.GetValues("staffid").First(), openIdResult.openId);
+                }
             }
             catch (Exception ex)
             {
@@ -70,6 +77,12 @@ namespace obdalia.Controllers
             try
             {
                 bool operatorState = false;
+                //只能授权微信为该工号返回的openId
+                if (string.IsNullOrEmpty(entity.openId) || entity.openId != (string)HttpRuntime.Cache.Get("openId" + Request.Headers.GetValues("staffid").First()))
+                {
+                    _state = (int)StatusCodeEnum.NotPermission_1003; _msg = StatusCodeEnum.NotPermission_1003.GetEnumText();
+                    return result;
+                }
                 var users = db.User_Users.FirstOrDefault(p => p.openId == entity.openId);
                 if (users != null)//编辑操作
                 {
@@ -104,6 +117,18 @@ namespace obdalia.Controllers
             }
             return result;
         }
+        /// <summary>
+        /// 释放数据库上下文
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         #region 公用方法
         /// <summary>
         /// 给对象赋值

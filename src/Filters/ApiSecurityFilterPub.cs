@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Linq.Expressions;
 using System.Net.Http.Headers;
 using System.Web;
+using System.Web.Caching;
 using System.Web.Http.Filters;
 using System.Web.Http.Controllers;
 using System.Text;
@@ -80,9 +81,9 @@ namespace obdalia.Filters
                 double timestampLng = 0;
                 double timestampNow = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
                 bool parseResult = double.TryParse(timestampRequest, out timestampLng);
-                //判断提交时间是否已超过有效期
+                //判断提交时间是否已超过有效期（早于或晚于当前时间），随机数在有效期内只能使用一次
                 double result = timestampNow - timestampLng;
-                if (result > Int32.Parse(WebSettingsConfig.UrlExpireTime) * 1000 || !parseResult)//时间戮已过期
+                if (Math.Abs(result) > Int32.Parse(WebSettingsConfig.UrlExpireTime) * 1000 || !parseResult || HttpRuntime.Cache.Add("nonce" + nonceRequest, staffId, null, DateTime.Now.AddSeconds(Int32.Parse(WebSettingsConfig.UrlExpireTime) * 2), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null) != null)//时间戮已过期或随机数已使用
                 {
                     _Result = new ResultObj<Token>()
                     {
@@ -115,7 +116,7 @@ namespace obdalia.Filters
                             for (int i = 0; i < queryString.Count; i++)
                             {
                                 var key = queryString.Keys[i];
-                                parameters.Add(key, queryString[key]);
+                                parameters[key ?? ""] = queryString[key];
                             }
 
                             IDictionary<string, string> sortedParams = new SortedDictionary<string, string>(parameters);
