@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -68,9 +69,9 @@ namespace tests
             int id = AddAdmin(site, name, "pw1");
             Assert.Equal("提示！名称已存在！", Site.Alert(site.Submit("admin/page/admin/admin_edit.aspx", Fields("txtAdminName", name, "ddlRoleId", "1", "txtPassword", "x"))));
             string edit = site.Get("admin/page/admin/admin_edit.aspx?editId=" + id);
-            Assert.Contains("Value=\"pw1\"", edit);
+            Assert.DoesNotContain("pw1", edit);
             Assert.Contains("value=\"" + name + "\"", edit);
-            site.Submit("admin/page/admin/admin_edit.aspx?editId=" + id, Fields("txtAdminName", name + "b", "ddlRoleId", "1", "txtPassword", "pw1"));
+            site.Submit("admin/page/admin/admin_edit.aspx?editId=" + id, Fields("txtAdminName", name + "b", "ddlRoleId", "1", "txtPassword", ""));
             Assert.Contains("admin_list.aspx", site.Url);
             JToken log;
             JArray details = site.LastLogDetails("管理员编辑页面", out log);
@@ -79,6 +80,7 @@ namespace tests
             Assert.Equal("adminName", (string)changed["fieldName"]);
             Assert.Equal(name, (string)changed["oldValue"]);
             Assert.Equal(name + "b", (string)changed["newValue"]);
+            Assert.EndsWith("welcome.aspx", Site.Login(name + "b", "pw1").Url);
         }
 
         [Fact]
@@ -88,6 +90,7 @@ namespace tests
             AddAdmin(Site.Login("admin", "123456"), name, "old1");
             Site site = Site.Login(name, "old1");
             Assert.Equal("提示！旧密码错误！！", Site.Alert(site.Submit("admin/page/admin/modify_password.aspx", Fields("txtPassword", "bad", "txtNewPassword", "new1", "txtNewPasswordConfirm", "new1"))));
+            Assert.Equal("提示！两次输入的新密码不一致！", Site.Alert(site.Submit("admin/page/admin/modify_password.aspx", Fields("txtPassword", "old1", "txtNewPassword", "new1", "txtNewPasswordConfirm", ""))));
             Assert.Contains("top.location.href='/admin/page/login.aspx'", site.Submit("admin/page/admin/modify_password.aspx", Fields("txtPassword", "old1", "txtNewPassword", "new1", "txtNewPasswordConfirm", "new1")));
             Site.Login(name, "new1");
             Assert.NotNull(Site.Alert(new Site().Submit("admin/page/login.aspx", Fields("txtAdminName", name, "txtPassword", "old1"))));
@@ -116,8 +119,10 @@ namespace tests
             AddAdmin(site, member, "pw", roleId);
             Site memberSite = Site.Login(member, "pw");
             Assert.DoesNotContain("login.aspx", memberSite.Get("admin/page/admin/admin_list.aspx"));
-            Assert.Contains("login.aspx", memberSite.Get("admin/page/role/role_list.aspx"));
+            Assert.DoesNotContain("txtRoleName", memberSite.Get("admin/page/role/role_list.aspx"));
+            Assert.EndsWith("/admin/page/login.aspx", memberSite.Url);
             Assert.Equal(1003, (int)memberSite.Handler("menu/menu.ashx?act=del", Fields("id", "2"))["statusCode"]);
+            Assert.Equal(1003, (int)memberSite.Handler("operLog/operLog.ashx?act=getList&pageNumber=1&pageSize=5")["statusCode"]);
         }
 
         [Fact]
@@ -125,9 +130,9 @@ namespace tests
         {
             Site site = Site.Login("admin", "123456");
             JArray page = (JArray)site.Handler("menu/menu.ashx?act=getList&pageNumber=2&pageSize=2&menuName=&sortName=menuSn&sortOrder=DESC");
-            JArray all = (JArray)site.Handler("menu/menu.ashx?act=getList&pageNumber=1&pageSize=2&menuName=&sortName=menuSn&sortOrder=DESC");
+            JArray all = (JArray)site.Handler("menu/menu.ashx?act=getList&pageNumber=1&pageSize=100&menuName=&sortName=menuSn&sortOrder=DESC");
             Assert.Equal(all.Select(m => (string)m["menuSn"]).OrderByDescending(sn => sn, StringComparer.Ordinal), all.Select(m => (string)m["menuSn"]));
-            Assert.Equal(all.Skip(2).Select(m => (string)m["menuSn"]), page.Select(m => (string)m["menuSn"]));
+            Assert.Equal(all.Skip(2).Take(2).Select(m => (string)m["menuSn"]), page.Select(m => (string)m["menuSn"]));
             JArray fallback = (JArray)site.Handler("menu/menu.ashx?act=getList&pageNumber=1&pageSize=10&menuName=&sortName=nope&sortOrder=asc");
             Assert.Equal("01", (string)fallback[0]["menuSn"]);
             JToken menu = site.Handler("menu/menu.ashx?act=getList&pageNumber=1&pageSize=10&menuName=" + Uri.EscapeDataString("管理员"))[0];
@@ -152,8 +157,21 @@ namespace tests
 
             JToken refused = site.Handler("menu/menu.ashx?act=del", Fields("id", "1"));
             Assert.Equal(1001, (int)refused["statusCode"]);
-            Assert.Equal(200, (int)site.Handler("menu/menu.ashx?act=del", Fields("id", "6"))["statusCode"]);
-            Assert.DoesNotContain(site.Handler("menu/menu.ashx?act=getList&pageNumber=1&pageSize=10&menuName="), m => (int)m["id"] == 6);
+            // A child menu of its own, since deleting a seeded one takes its page's permission away.
+            string menuSn = Unique("");
+            int id;
+            using (SqlConnection db = new SqlConnection("Data Source=127.0.0.1,1433;Initial Catalog=tc;User ID=sa;Password=tc;Encrypt=False"))
+            {
+                db.Open();
+                SqlCommand insert = new SqlCommand("INSERT INTO Sys_Menu (menuSn, menuName, parentSn) VALUES (@sn, 'x', '01')", db);
+                insert.Parameters.AddWithValue("@sn", menuSn);
+                insert.ExecuteNonQuery();
+                SqlCommand select = new SqlCommand("SELECT id FROM Sys_Menu WHERE menuSn = @sn", db);
+                select.Parameters.AddWithValue("@sn", menuSn);
+                id = (int)select.ExecuteScalar();
+            }
+            Assert.Equal(200, (int)site.Handler("menu/menu.ashx?act=del", Fields("id", id.ToString()))["statusCode"]);
+            Assert.DoesNotContain(site.Handler("menu/menu.ashx?act=getList&pageNumber=1&pageSize=100&menuName="), m => (int)m["id"] == id);
         }
 
         [Fact]
@@ -163,6 +181,7 @@ namespace tests
             AddAdmin(site, Unique("o"), "pw");
             JToken all = site.Handler("operLog/operLog.ashx?act=getList&pageNumber=1&pageSize=5&start=&end=");
             Assert.True((int)all["total"] > 1);
+            Assert.True((int)site.Handler("operLog/operLog.ashx?act=getList&pageNumber=1&pageSize=5")["total"] >= (int)all["total"]);
             Assert.Equal("admin", (string)all["rows"][0]["adminName"]);
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             JToken added = site.Handler("operLog/operLog.ashx?act=getList&pageNumber=1&pageSize=100&type=2&operatorId=1&pageName=" + Uri.EscapeDataString("管理员编辑") + "&start=" + today + "&end=" + today);

@@ -28,6 +28,15 @@ namespace obdalia.admin
             db = new tcEntities();          
         }
 
+        /// <summary>
+        /// 释放数据库上下文
+        /// </summary>
+        public override void Dispose()
+        {
+            db.Dispose();
+            base.Dispose();
+        }
+
         protected override void OnInit(EventArgs e)
         {
             this.Init += new EventHandler(PageBase_Init);
@@ -75,6 +84,10 @@ namespace obdalia.admin
                 sql_checkadmin += @" inner join Sys_Role r on a.roleId=r.id";
                 sql_checkadmin += @" where a.id = @id";
                 sessionModel = db.Database.SqlQuery<SessionModel>(sql_checkadmin, new SqlParameter("@id", idOut)).FirstOrDefault();
+                if (sessionModel == null)
+                {
+                    Response.Redirect("/admin/page/login.aspx");
+                }
             }
              operLog = new Sys_OperLog();
             operLog.operatorId = sessionModel.id;
@@ -101,7 +114,7 @@ namespace obdalia.admin
                         ///admin_edit.aspx 添加权限 编辑权限
                         if (!permission.buttonIds.Contains(((int)OperatorType.add).ToString()) && !permission.buttonIds.Contains(((int)OperatorType.edit).ToString()))
                         {
-                            PageHelper.StartScript("location.href='../login.aspx';");
+                            Response.Redirect("../login.aspx");
                         }
                     }
                     ///后台列表界面权限过滤
@@ -110,13 +123,13 @@ namespace obdalia.admin
                         ///admin_list.aspx 浏览权限
                         if (!permission.buttonIds.Contains(((int)OperatorType.view).ToString()))
                         {
-                            PageHelper.StartScript("location.href='../login.aspx';");
+                            Response.Redirect("../login.aspx");
                         }
                     }
                 }
                 else
                 {
-                    PageHelper.StartScript("location.href='../login.aspx';");
+                    Response.Redirect("../login.aspx");
                 }
             }
             else

@@ -48,8 +48,6 @@ namespace obdalia.admin.page.admin
                 {
                     Sys_Admin userCar = baseDao.GetById(editId);
                     BindHelper.EntityBindingToControls(userCar, Page.Controls);
-                    //解密密码
-                    txtPassword.Attributes.Add("Value", EncryPassword.Decrypt(userCar.password));
                 }
             }
             catch (Exception ex)
@@ -154,9 +152,10 @@ namespace obdalia.admin.page.admin
         /// <param name="admin"></param>
         private void SetValue(Sys_Admin admin)
         {
+            string password = admin.password;
             BindHelper.EntityGetFromControls(admin, Page.Controls);
-            //加密密码
-            admin.password = EncryPassword.Encrypt(txtPassword.Text.Trim());
+            //加密密码，编辑时密码留空则不修改
+            admin.password = editId != 0 && txtPassword.Text.Trim() == "" ? password : EncryPassword.Encrypt(txtPassword.Text.Trim());
         }
     }
 }

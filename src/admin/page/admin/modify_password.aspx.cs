@@ -20,8 +20,13 @@ namespace obdalia.admin.page.admin
             try
             {
                 Sys_Admin admin = baseDao.GetById(Convert.ToInt32(Session["id"]));
+                //判断两次输入的新密码是否一致
+                if (txtNewPassword.Text != txtNewPasswordConfirm.Text)
+                {
+                    PageHelper.Alert("提示！", "两次输入的新密码不一致！");
+                }
                 ///判断旧密码是否正确
-                if (admin.password == EncryPassword.Encrypt(txtPassword.Text))
+                else if (admin.password == EncryPassword.Encrypt(txtPassword.Text))
                 {
                     SetValue(admin);
                     bool result = baseDao.Update(admin);

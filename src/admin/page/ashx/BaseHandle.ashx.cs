@@ -1,6 +1,7 @@
 using Common.API;
 using Common.Define;
 using log4net;
+using Newtonsoft.Json;
 using System;
 using System.Data.SqlClient;
 using System.Linq;
@@ -33,7 +34,7 @@ namespace obdalia.admin.page.ashx
             sql_checkadmin += @" where a.id = @id";
             sessionModel = db.Database.SqlQuery<Model.Models.SessionModel.SessionModel>(sql_checkadmin, new SqlParameter("@id", idOut)).FirstOrDefault();
             this.operLog = new Model.Sys_OperLog();
-            this.operLog.operatorId = sessionModel.id;
+            this.operLog.operatorId = sessionModel == null ? 0 : sessionModel.id;
         }
         else
         {
@@ -52,17 +53,12 @@ namespace obdalia.admin.page.ashx
             string menuSn = menu == null ? "" : menu.menuSn;
            
 
-            permission = db.Sys_Permission.FirstOrDefault(p => p.roleId == sessionModel.roleId && p.menuSn == menuSn);
-            if (permission != null)
+            permission = sessionModel == null ? null : db.Sys_Permission.FirstOrDefault(p => p.roleId == sessionModel.roleId && p.menuSn == menuSn);
+            //无浏览权限时拒绝请求
+            if (permission == null || !permission.buttonIds.Contains(((int)OperatorType.view).ToString()))
             {
-                if (!permission.buttonIds.Contains(((int)OperatorType.view).ToString()))
-                {
-                    return;
-                }
-            }
-            else
-            {
-                return;
+                HttpContext.Current.Response.Write(JsonConvert.SerializeObject(new Model.ResultData() { statusCode = (int)StatusCodeEnum.无访问权限, info = StatusCodeEnum.无访问权限.GetEnumText() }));
+                HttpContext.Current.Response.End();
             }
         }
         else

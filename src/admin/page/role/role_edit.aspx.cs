@@ -120,7 +120,10 @@ namespace obdalia.admin.page.role
                             PageHelper.Alert("提示！", ((StatusCodeEnum.NotPermission_1003) as Enum).GetEnumText());
                         }
                     }
-                    ts.Complete();
+                    if (operatorState)
+                    {
+                        ts.Complete();
+                    }
                 }
                 if (operatorState)
                 {

@@ -114,7 +114,7 @@ namespace obdalia.admin.page.ashx.menu
                     int pageSize = Convert.ToInt32(context.Request.Params["pageSize"]);     //每页的数量
                     string sortName = context.Request.Params["sortName"];                   //排序字段
                     string sortOrder = context.Request.Params["sortOrder"];                 //排序方式 asc/desc
-                    string menuName = context.Request.Params["menuName"].Trim();
+                    string menuName = (context.Request.Params["menuName"] ?? "").Trim();
                     // Only a real Sys_Menu property name is accepted as the sort column, because
                     // it is pasted into the ORDER BY text. Anything else falls back to s.sort.
                     if (!string.IsNullOrEmpty(sortName) && typeof(Sys_Menu).GetProperty(sortName) == null)
@@ -129,7 +129,7 @@ namespace obdalia.admin.page.ashx.menu
                     }
                     List<object> sqlParams = new List<object>();
                     string strSql = "";
-                    strSql += "SELECT * FROM  ";
+                    strSql += "SELECT TOP " + pageSize + " * FROM  ";
                     // Row numbers follow the chosen order, so paging stays consistent with the
                     // sort.
                     strSql += "(SELECT ROW_NUMBER() OVER ( ORDER BY " + (string.IsNullOrEmpty(sortName) ? "s.sort" : sortName) + " " + sortOrder + " ) AS rownumber,s.*";
@@ -142,10 +142,9 @@ namespace obdalia.admin.page.ashx.menu
                         strSql += " and s.menuName like @p" + sqlParams.Count;
                         sqlParams.Add("%" + menuName + "%");
                     }
-                    // Skips earlier pages: with pageSize 10 and pageNumber 3, rows numbered 21 and
-                    // up are returned. There is no TOP here, so every remaining row after the
-                    // offset comes back. Missing paging values convert to 0.
-                    strSql = strSql + ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    // Skips earlier pages: with pageSize 10 and pageNumber 3, TOP 10 of the rows
+                    // numbered 21 and up, in row number order, gives rows 21–30.
+                    strSql = strSql + ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
 
                     // Materialized as MenuResult so the computed name columns are filled during
                     // serialization.
@@ -153,11 +152,12 @@ namespace obdalia.admin.page.ashx.menu
                     string json = JsonConvert.SerializeObject(list);
                     context.Response.Write(json);
                     //操作日志执行
-                    SetLog.SetOperLog(operLog, "Sys_Menu", context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.查看);
+                    SetLog.SetOperLog(operLog, "Sys_Menu", (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.查看);
 
                 }
                 catch (Exception ex)
                 {
+                    context.Response.StatusCode = 500;
                     LogHelper.ErrorLog(this.GetType(), ex);
                 }
             }
@@ -187,7 +187,7 @@ namespace obdalia.admin.page.ashx.menu
                             if (firUser == null)
                             {
                                 menuDao.Delete(user);
-                                SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, user);//添加一条操作日记
+                                SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, user);//添加一条操作日记
                             }
                             else
                             {
@@ -200,7 +200,7 @@ namespace obdalia.admin.page.ashx.menu
                         else       //为子菜单则直接删除
                         {
                             menuDao.Delete(user);
-                            SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, user);//添加一条操作日记
+                            SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, user);//添加一条操作日记
                         }
 
                     }
@@ -272,7 +272,7 @@ namespace obdalia.admin.page.ashx.menu
                         }
                         menuDao.Update(user);
                         //添加一条操作日记
-                        SetLog.SetOperLog(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.编辑, user, userOld);
+                        SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.编辑, user, userOld);
                     }
                     else
                     {

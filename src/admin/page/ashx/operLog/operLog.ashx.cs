@@ -51,9 +51,8 @@ namespace obdalia.admin.page.ashx.operLog
                     {
                         strSql = strSql + " and s.operatorId not like '1' ";
                     }
-                    // A missing pageName is null, not "", so it still adds a filter; the parameter
-                    // then becomes "%%" and matches every non-null page name.
-                    if (pageName != "")
+                    // A missing or empty pageName adds no filter.
+                    if (!string.IsNullOrEmpty(pageName))
                     {
                         strSql = strSql + " and s.pageName like @p" + sqlParams.Count;
                         sqlParams.Add("%" + pageName + "%");
@@ -64,16 +63,14 @@ namespace obdalia.admin.page.ashx.operLog
                     }
 
                     //开始查询时间
-                    if (start != "")
+                    if (!string.IsNullOrEmpty(start))
                     {
                         strSql = strSql + " and s.operatorDateTime >= @p" + sqlParams.Count;
-                        // A missing start is null, which passes the != "" test, so an empty string
-                        // is sent as the bound.
-                        sqlParams.Add(start ?? "");
+                        sqlParams.Add(start);
                     }
 
                     //结束时间查询
-                    if (end != "")
+                    if (!string.IsNullOrEmpty(end))
                     {
                         strSql = strSql + " and s.operatorDateTime <= @p" + sqlParams.Count;
                         // The end date is extended to 23:59:59 so the whole last day is included,
@@ -88,7 +85,7 @@ namespace obdalia.admin.page.ashx.operLog
                     sql1 += "(SELECT ROW_NUMBER() OVER ( ORDER BY s.Id desc ) AS rownumber, s.id,s.operatorId,a.adminName,s.page,s.tableName,s.pageName,s.operatorDateTime,s.type ";
                     sql1 += " FROM Sys_OperLog s inner join Sys_Admin a  on s.operatorId  = a.id ";
                     sql1 = sql1 + " where " + strSql;
-                    sql1 = sql1 + ")A where rownumber > " + pageSize * (pageNumber - 1);
+                    sql1 = sql1 + ")A where rownumber > " + pageSize * (pageNumber - 1) + " order by rownumber";
                     var list = db.Database.SqlQuery<OperLogResult>(sql1, sqlParams.ToArray()).ToList();
 
 
@@ -105,10 +102,11 @@ namespace obdalia.admin.page.ashx.operLog
 
 
                     //操作日志执行
-                    SetLog.SetOperLog<Sys_OperLog>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "操作日志列表页面", (int)OperatorType.查询);
+                    SetLog.SetOperLog<Sys_OperLog>(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "操作日志列表页面", (int)OperatorType.查询);
                 }
                 catch (Exception ex)
                 {
+                    context.Response.StatusCode = 500;
                     LogHelper.ErrorLog(this.GetType(), ex);
                 }
             }

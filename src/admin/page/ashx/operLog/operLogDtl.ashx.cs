@@ -57,11 +57,12 @@ namespace obdalia.admin.page.ashx.operLog
                     context.Response.Write("{\"total\":" + total + ",\"rows\":" + json + "}");  //把json字符串发送到前端页面
 
                     //操作日志执行
-                    SetLog.SetOperLog<Sys_OperLogDtl>(operLog, context.Request.UrlReferrer.ToString().Split('/').Last().Split('?').First(), "操作日志详情页面", (int)Common.Define.Configure.OperatorType.查看);
+                    SetLog.SetOperLog<Sys_OperLogDtl>(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "操作日志详情页面", (int)Common.Define.Configure.OperatorType.查看);
 
                 }
                 catch (Exception ex)
                 {
+                    context.Response.StatusCode = 500;
                     LogHelper.ErrorLog(this.GetType(), ex);
                 }
 
