@@ -38,7 +38,10 @@ namespace obdalia
             if (!IsPostBack)
             {
                 string accessToke = GetAccessToken();
-                CreateWxCode(accessToke);
+                if (!string.IsNullOrEmpty(accessToke))
+                {
+                    CreateWxCode(accessToke);
+                }
             }
         }
 
@@ -61,10 +64,10 @@ namespace obdalia
         protected void GenerateRandom()
         {
             string code = "";  //存放随机数的变量
-            int tmp1 = SecureNext(9);  //创建随机数
-            int tmp2 = SecureNext(9);
-            int tmp3 = SecureNext(9);
-            int tmp4 = SecureNext(9);
+            int tmp1 = SecureNext(10);  //创建随机数
+            int tmp2 = SecureNext(10);
+            int tmp3 = SecureNext(10);
+            int tmp4 = SecureNext(10);
             int[] num = new int[4] { tmp1, tmp2, tmp3, tmp4 };
             for (int i = 0; i < num.Length; i++)
             {
@@ -119,7 +122,8 @@ namespace obdalia
             }
             catch (Exception ex)
             {
-                result = ex.Message;
+                LogHelper.ErrorLog(typeof(testClient), ex);
+                result = "";
             }
 
             return result;
@@ -141,20 +145,21 @@ namespace obdalia
             byte[] payload = System.Text.Encoding.UTF8.GetBytes(paraUrlCoded);
             request.ContentLength = payload.Length;
 
-            Stream writer = request.GetRequestStream();
-            writer.Write(payload, 0, payload.Length);
-            writer.Close();
+            using (Stream writer = request.GetRequestStream())
+            {
+                writer.Write(payload, 0, payload.Length);
+            }
 
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-            System.IO.Stream s;
-            s = response.GetResponseStream();
-
-            byte[] ResponseBytes = StreamToBytes(s);
+            byte[] ResponseBytes;
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            using (System.IO.Stream s = response.GetResponseStream())
+            {
+                ResponseBytes = StreamToBytes(s);
+            }
 
             string strResult = System.Text.Encoding.Default.GetString(ResponseBytes);
 
-            string picName = DateTime.Now.ToString("yyyyMMddhhmmss") + ".jpg";
+            string picName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
             var fileUrl = "/image/";
             var filePath = System.AppDomain.CurrentDomain.BaseDirectory + fileUrl;
             System.IO.Directory.CreateDirectory(filePath);
@@ -190,6 +195,7 @@ namespace obdalia
             }
             catch (Exception ex)
             {
+                LogHelper.ErrorLog(typeof(testClient), ex);
                 result = "";
             }
 
@@ -212,7 +218,7 @@ namespace obdalia
                 string dtName = dt.ToString("yyyy-MM-dd");
                 //完整路径
                 string fp = path + dtName + "/" + userID.ToString() + "/";
-                string fileName = dt.ToString("yyyyMMddhhmmssffff") + ".jpg";
+                string fileName = dt.ToString("yyyyMMddHHmmssffff") + ".jpg";
 
                 //输入的base64为png图片
                 string base64 = source.Substring(source.IndexOf(',') + 1);
@@ -220,20 +226,24 @@ namespace obdalia
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(arr))
                 {
                     //对转换的图片进行异常判断，防止假图片
-                    System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ms);
-                    if (!System.IO.Directory.Exists(System.Web.HttpContext.Current.Server.MapPath(fp)))
+                    using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(ms))
                     {
-                        System.IO.Directory.CreateDirectory(System.Web.HttpContext.Current.Server.MapPath(fp));
+                        if (!System.IO.Directory.Exists(System.Web.HttpContext.Current.Server.MapPath(fp)))
+                        {
+                            System.IO.Directory.CreateDirectory(System.Web.HttpContext.Current.Server.MapPath(fp));
+                        }
+
+                        using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(bmp, bmp.Width, bmp.Height))
+                        {
+                            System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(bitmap);
+                            graph.DrawImage(bmp, 0, 0);
+                            graph.Dispose();
+
+                            bitmap.Save(System.Web.HttpContext.Current.Server.MapPath(fp + fileName), System.Drawing.Imaging.ImageFormat.Jpeg);
+                            ms.Close();
+                            return fp + fileName;
+                        }
                     }
-
-                    System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(bmp, bmp.Width, bmp.Height);
-                    System.Drawing.Graphics graph = System.Drawing.Graphics.FromImage(bitmap);
-                    graph.DrawImage(bmp, 0, 0);
-                    graph.Dispose();
-
-                    bitmap.Save(System.Web.HttpContext.Current.Server.MapPath(fp + fileName), System.Drawing.Imaging.ImageFormat.Jpeg);
-                    ms.Close();
-                    return fp + fileName;
                 }
             }
             catch (Exception ex)
