@@ -101,7 +101,8 @@ namespace obdalia.Filters
                     bool parseResult = double.TryParse(timestampRequest, out timestampLng);
                     //判断提交时间是否已超过有效期（早于或晚于当前时间），随机数在有效期内只能使用一次
                     double result = timestampNow - timestampLng;
-                    if (Math.Abs(result) > Int32.Parse(WebSettingsConfig.UrlExpireTime) * 1000 || !parseResult || HttpRuntime.Cache.Add("nonce" + nonceRequest, staffId, null, DateTime.Now.AddSeconds(Int32.Parse(WebSettingsConfig.UrlExpireTime) * 2), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null) != null)//时间戮已过期或随机数已使用
+                    int expireTime = Int32.Parse(WebSettingsConfig.UrlExpireTime);
+                    if (Math.Abs(result) > expireTime * 1000 || !parseResult || HttpRuntime.Cache.Add("nonce" + nonceRequest, staffId, null, DateTime.Now.AddSeconds(expireTime * 2), Cache.NoSlidingExpiration, CacheItemPriority.Normal, null) != null)//时间戮已过期或随机数已使用
                     {
                         _Result = new ResultObj<Token>()
                         {
