@@ -66,7 +66,7 @@ namespace obdalia.Filters
                     _Result = new ResultObj<Token>()
                     {
                         statusCode = (int)StatusCodeEnum.Client_BadRequest,
-                        info = ((StatusCodeEnum)StatusCodeEnum.Client_BadRequest).GetEnumText(),
+                        info = StatusCodeEnum.Client_BadRequest.GetEnumText(),
                         body = null
                     };
 
@@ -85,7 +85,7 @@ namespace obdalia.Filters
                     _Result = new ResultObj<Token>()
                     {
                         statusCode = (int)StatusCodeEnum.Client_BadRequest,
-                        info = ((StatusCodeEnum)StatusCodeEnum.Client_BadRequest).GetEnumText(),
+                        info = StatusCodeEnum.Client_BadRequest.GetEnumText(),
                         body = null
                     };
 
@@ -107,7 +107,7 @@ namespace obdalia.Filters
                         _Result = new ResultObj<Token>()
                         {
                             statusCode = (int)StatusCodeEnum.Client_RequestTimeout,
-                            info = ((StatusCodeEnum)StatusCodeEnum.Client_RequestTimeout).GetEnumText(),
+                            info = StatusCodeEnum.Client_RequestTimeout.GetEnumText(),
                             body = null
                         };
 
@@ -125,7 +125,7 @@ namespace obdalia.Filters
                             _Result = new ResultObj<Token>()
                             {
                                 statusCode = (int)StatusCodeEnum.Client_Forbidden,
-                                info = ((StatusCodeEnum)StatusCodeEnum.Client_Forbidden).GetEnumText(),
+                                info = StatusCodeEnum.Client_Forbidden.GetEnumText(),
                                 body = null
                             };
 
@@ -175,7 +175,7 @@ namespace obdalia.Filters
                                     _Result = new ResultObj<Token>()
                                     {
                                         statusCode = (int)StatusCodeEnum.Client_MethodNotAllowed,
-                                        info = ((StatusCodeEnum)StatusCodeEnum.Client_MethodNotAllowed).GetEnumText(),
+                                        info = StatusCodeEnum.Client_MethodNotAllowed.GetEnumText(),
                                         body = null
                                     };
                                     actionContext.Response = Newtonsoft.Json.JsonConvert.SerializeObject(_Result).toJson();
@@ -188,7 +188,7 @@ namespace obdalia.Filters
                                 _Result = new ResultObj<Token>()
                                 {
                                     statusCode = (int)StatusCodeEnum.Client_NotAcceptable,
-                                    info = ((StatusCodeEnum)StatusCodeEnum.Client_NotAcceptable).GetEnumText(),
+                                    info = StatusCodeEnum.Client_NotAcceptable.GetEnumText(),
                                     body = null
                                 };
 

@@ -67,7 +67,7 @@ namespace obdalia.Filters
                 _Result = new ResultObj<Token>()
                 {
                     statusCode = (int)StatusCodeEnum.Client_BadRequest,
-                    info = ((StatusCodeEnum)StatusCodeEnum.Client_BadRequest).GetEnumText(),
+                    info = StatusCodeEnum.Client_BadRequest.GetEnumText(),
                     body = null
                 };
 
@@ -89,7 +89,7 @@ namespace obdalia.Filters
                     _Result = new ResultObj<Token>()
                     {
                         statusCode = (int)StatusCodeEnum.Client_RequestTimeout,
-                        info = ((StatusCodeEnum)StatusCodeEnum.Client_RequestTimeout).GetEnumText(),
+                        info = StatusCodeEnum.Client_RequestTimeout.GetEnumText(),
                         body = null
                     };
 
@@ -140,7 +140,7 @@ namespace obdalia.Filters
                             _Result = new ResultObj<Token>()
                             {
                                 statusCode = (int)StatusCodeEnum.Client_MethodNotAllowed,
-                                info = ((StatusCodeEnum)StatusCodeEnum.Client_MethodNotAllowed).GetEnumText(),
+                                info = StatusCodeEnum.Client_MethodNotAllowed.GetEnumText(),
                                 body = null
                             };
                             actionContext.Response = Newtonsoft.Json.JsonConvert.SerializeObject(_Result).toJson();
@@ -153,7 +153,7 @@ namespace obdalia.Filters
                         _Result = new ResultObj<Token>()
                         {
                             statusCode = (int)StatusCodeEnum.Client_NotAcceptable,
-                            info = ((StatusCodeEnum)StatusCodeEnum.Client_NotAcceptable).GetEnumText(),
+                            info = StatusCodeEnum.Client_NotAcceptable.GetEnumText(),
                             body = null
                         };
 

@@ -91,7 +91,7 @@ namespace obdalia.admin.page.role
                         else
                         {
                             operatorState = false;
-                            PageHelper.Alert("提示！", ((StatusCodeEnum.NotPermission_1003) as Enum).GetEnumText());
+                            PageHelper.Alert("提示！", StatusCodeEnum.NotPermission_1003.GetEnumText());
                         }
                     }
                     else
@@ -117,7 +117,7 @@ namespace obdalia.admin.page.role
                         else
                         {
                             operatorState = false;
-                            PageHelper.Alert("提示！", ((StatusCodeEnum.NotPermission_1003) as Enum).GetEnumText());
+                            PageHelper.Alert("提示！", StatusCodeEnum.NotPermission_1003.GetEnumText());
                         }
                     }
                     if (operatorState)
