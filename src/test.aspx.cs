@@ -137,12 +137,10 @@ namespace obdalia
         /// <returns></returns>
         public static string PostMoths(string url, string param)
         {
-            string strURL = url;
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(strURL);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json;charset=UTF-8";
-            string paraUrlCoded = param;
-            byte[] payload = System.Text.Encoding.UTF8.GetBytes(paraUrlCoded);
+            byte[] payload = System.Text.Encoding.UTF8.GetBytes(param);
             request.ContentLength = payload.Length;
 
             using (Stream writer = request.GetRequestStream())
@@ -156,8 +154,6 @@ namespace obdalia
             {
                 ResponseBytes = StreamToBytes(s);
             }
-
-            string strResult = System.Text.Encoding.Default.GetString(ResponseBytes);
 
             string picName = DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
             var fileUrl = "/image/";
@@ -246,7 +242,7 @@ namespace obdalia
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }

@@ -143,7 +143,6 @@ namespace obdalia.Filters
                                 case "POST":
                                     Stream stream = System.Web.HttpContext.Current.Request.InputStream;
                                     stream.Position = 0;
-                                    string responseContent = string.Empty;
                                     StreamReader str = new StreamReader(stream);
                                     queryStr = str.ReadToEnd();
                                     break;

@@ -18,7 +18,6 @@ namespace obdalia.admin.page.ashx.operLog
     {
         public override void AjaxProcess(HttpContext context)
         {
-            BaseDao<Sys_OperLog> operLogDao = new BaseDao<Sys_OperLog>();
             context.Response.ContentType = "text/plain";
             string act = context.Request.Params["act"];
             CheckRole(true);

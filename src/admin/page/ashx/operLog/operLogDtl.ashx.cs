@@ -17,7 +17,6 @@ namespace obdalia.admin.page.ashx.operLog
     {
         public override void AjaxProcess(HttpContext context)
         {
-            BaseDao<Sys_OperLogDtl> operLogDtlDao = new BaseDao<Sys_OperLogDtl>();
             context.Response.ContentType = "text/plain";
             string act = context.Request.Params["act"];
             CheckRole(true);
