@@ -9,9 +9,6 @@ using Common.API;
 using Common.Define;
 using Common.Define.Configure;
 using System.Reflection;
-using Model;
-using Common.Define;
-using Common.Define.Configure;
 using Newtonsoft.Json;
 
 namespace obdalia.admin.page.ashx.menu
