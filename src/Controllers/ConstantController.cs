@@ -22,7 +22,7 @@ namespace obdalia.Controllers
         public ResultData GetConstantList()
         {
             ResultData result = new ResultData();
-            int _state = 200;
+            int _state = (int)StatusCodeEnum.OK_200;
             string _msg = StatusCodeEnum.OK_200.GetEnumText();
             try
             {
@@ -48,7 +48,7 @@ namespace obdalia.Controllers
         public ResultObj<ConstantResult> GetConstantList1()
         {
             ResultObj<ConstantResult> result = new ResultObj<ConstantResult>();
-            int _state = 200;
+            int _state = (int)StatusCodeEnum.OK_200;
             string _msg = StatusCodeEnum.OK_200.GetEnumText();
             try
             {

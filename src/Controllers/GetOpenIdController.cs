@@ -37,7 +37,7 @@ namespace obdalia.Controllers
         public ResultData GetOpenId(GetOpenIdQuery entity)
         {
             ResultData result = new ResultData();
-            int _state = 200;
+            int _state = (int)StatusCodeEnum.OK_200;
             string _msg = StatusCodeEnum.OK_200.GetEnumText();
             try
             {
@@ -72,7 +72,7 @@ namespace obdalia.Controllers
         public ResultDataInt Authorization(UsersQuery entity)
         {
             ResultDataInt result = new ResultDataInt();
-            int _state = 200;
+            int _state = (int)StatusCodeEnum.OK_200;
             string _msg = StatusCodeEnum.OK_200.GetEnumText();
             try
             {

@@ -163,7 +163,7 @@ namespace obdalia.admin.page.ashx.menu
             {
 
                 ResultData resultMsg = new ResultData();
-                int statusCode = 200;
+                int statusCode = (int)StatusCodeEnum.OK_200;
                 string Info = StatusCodeEnum.操作成功.GetEnumText();
                 try
                 {
@@ -203,13 +203,13 @@ namespace obdalia.admin.page.ashx.menu
                     }
                     else
                     {
-                        statusCode = 1003;
+                        statusCode = (int)StatusCodeEnum.无访问权限;
                         Info = StatusCodeEnum.无访问权限.GetEnumText();
                     }
                 }
                 catch (Exception ex)
                 {
-                    statusCode = 500;
+                    statusCode = (int)StatusCodeEnum.ServerError_500;
                     Info = StatusCodeEnum.操作失败.GetEnumText();
                     LogHelper.ErrorLog(this.GetType(), ex);
                 }
@@ -224,7 +224,7 @@ namespace obdalia.admin.page.ashx.menu
             if (act == "edit")
             {
                 ResultData resultMsg = new ResultData();
-                int statusCode = 200;
+                int statusCode = (int)StatusCodeEnum.OK_200;
                 string Info = StatusCodeEnum.操作成功.GetEnumText();
                 try
                 {
@@ -273,13 +273,13 @@ namespace obdalia.admin.page.ashx.menu
                     }
                     else
                     {
-                        statusCode = 1003;
+                        statusCode = (int)StatusCodeEnum.无访问权限;
                         Info = StatusCodeEnum.无访问权限.GetEnumText();
                     }
                 }
                 catch (Exception ex)
                 {
-                    statusCode = 500;
+                    statusCode = (int)StatusCodeEnum.ServerError_500;
                     Info = StatusCodeEnum.操作失败.GetEnumText();
                     LogHelper.ErrorLog(this.GetType(), ex);
                 }
