@@ -46,8 +46,8 @@ namespace obdalia.admin.page.admin
                 //编辑时绑定的值
                 if (editId!= 0)
                 {
-                    Sys_Admin userCar = baseDao.GetById(editId);
-                    BindHelper.EntityBindingToControls(userCar, Page.Controls);
+                    Sys_Admin admin = baseDao.GetById(editId);
+                    BindHelper.EntityBindingToControls(admin, Page.Controls);
                 }
             }
             catch (Exception ex)
@@ -65,9 +65,9 @@ namespace obdalia.admin.page.admin
         {
             try
             {
-                Sys_Admin selectCompany = new Sys_Admin() { adminName = txtAdminName.Text.Trim() };
-                Sys_Admin checkPwd = baseDao.GetEntityByQuery(selectCompany);
-                Sys_Admin editcompany = null;
+                Sys_Admin adminQuery = new Sys_Admin() { adminName = txtAdminName.Text.Trim() };
+                Sys_Admin sameNameAdmin = baseDao.GetEntityByQuery(adminQuery);
+                Sys_Admin newAdmin = null;
                
                 //添加时
                 if (editId == 0)
@@ -75,15 +75,15 @@ namespace obdalia.admin.page.admin
                     //权限判断 新增
                     if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.add).ToString()))
                     {
-                        if (checkPwd == null)
+                        if (sameNameAdmin == null)
                         {
-                            editcompany = new Sys_Admin();
-                            SetValue(editcompany);
-                            bool result = baseDao.Insert(editcompany);
+                            newAdmin = new Sys_Admin();
+                            SetValue(newAdmin);
+                            bool result = baseDao.Insert(newAdmin);
                             if (result)
                             {
                                 SetLog.SetOperLog<Sys_Admin>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(),
-                                    "管理员编辑页面", (int)OperatorType.add, editcompany, null, null);//操作记录     
+                                    "管理员编辑页面", (int)OperatorType.add, newAdmin, null, null);//操作记录     
                                 string url = HttpContext.Current.Request.Url.Query;
                                 Response.Redirect("admin_list.aspx" + url, false);
                             }
@@ -108,17 +108,17 @@ namespace obdalia.admin.page.admin
                     //权限判断 编辑
                     if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.edit).ToString()))
                     {
-                        Sys_Admin checkRoleName = baseDao.GetById(editId);
+                        Sys_Admin editAdmin = baseDao.GetById(editId);
                         ///判断登录名是否已存在
-                        if (checkPwd == null || (checkPwd != null && checkRoleName.adminName == txtAdminName.Text.Trim()))
+                        if (sameNameAdmin == null || (sameNameAdmin != null && editAdmin.adminName == txtAdminName.Text.Trim()))
                         {
-                            Sys_Admin editcompanySource = Common.Define.BindHelper.CloneV2<Sys_Admin, Sys_Admin>.Trans(checkRoleName);
-                            SetValue(checkRoleName);
-                            bool result = baseDao.Update(checkRoleName);
+                            Sys_Admin oldAdmin = Common.Define.BindHelper.CloneV2<Sys_Admin, Sys_Admin>.Trans(editAdmin);
+                            SetValue(editAdmin);
+                            bool result = baseDao.Update(editAdmin);
                             if (result)
                             {
                                 SetLog.SetOperLog<Sys_Admin>(this.operLog, Request.Url.ToString().Split('/').Last().Split('?').First(),
-                                    "管理员编辑页面", (int)OperatorType.edit, checkRoleName, editcompanySource, null);//后台操作记录 
+                                    "管理员编辑页面", (int)OperatorType.edit, editAdmin, oldAdmin, null);//后台操作记录 
                                 string url = HttpContext.Current.Request.Url.Query;
                                 Response.Redirect("admin_list.aspx" + url, false);
 
