@@ -175,16 +175,16 @@ namespace obdalia.admin.page.ashx.menu
                         int id = Convert.ToInt32(context.Request.Form["id"]);
                         // If no menu has this id, the following access throws and the request
                         // reports status 500.
-                        Sys_Menu user = menuDao.GetById(id);
+                        Sys_Menu systemMenu = menuDao.GetById(id);
 
                         //如果为父菜单则判断是否含有子菜单（根据父菜单编号判断是否有值）
-                        if (String.IsNullOrEmpty(user.parentSn) == true)
+                        if (String.IsNullOrEmpty(systemMenu.parentSn) == true)
                         {
-                            Sys_Menu firUser = (from b in db.Sys_Menu where b.parentSn == user.menuSn select b).FirstOrDefault();
-                            if (firUser == null)
+                            Sys_Menu childMenu = (from b in db.Sys_Menu where b.parentSn == systemMenu.menuSn select b).FirstOrDefault();
+                            if (childMenu == null)
                             {
-                                menuDao.Delete(user);
-                                SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, user);//添加一条操作日记
+                                menuDao.Delete(systemMenu);
+                                SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, systemMenu);//添加一条操作日记
                             }
                             else
                             {
@@ -196,8 +196,8 @@ namespace obdalia.admin.page.ashx.menu
                         }
                         else       //为子菜单则直接删除
                         {
-                            menuDao.Delete(user);
-                            SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, user);//添加一条操作日记
+                            menuDao.Delete(systemMenu);
+                            SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.删除, systemMenu);//添加一条操作日记
                         }
 
                     }
@@ -231,17 +231,17 @@ namespace obdalia.admin.page.ashx.menu
                     if (!isCheck || permission.buttonIds.Contains(((int)OperatorType.编辑).ToString()))
                     {
                         int id = Convert.ToInt32(context.Request.Form["id"]);
-                        Sys_Menu user = menuDao.GetById(id);      //获得要修改的菜单对象
+                        Sys_Menu systemMenu = menuDao.GetById(id);      //获得要修改的菜单对象
                         // The copy is taken before any field changes, so the log can record the
                         // before and after values.
-                        Sys_Menu userOld = BindHelper.CloneV2<Sys_Menu, Sys_Menu>.Trans(user);      //深度克隆得到字段修改前菜单的旧值
+                        Sys_Menu oldMenu = BindHelper.CloneV2<Sys_Menu, Sys_Menu>.Trans(systemMenu);      //深度克隆得到字段修改前菜单的旧值
 
-                        Type userModelType = typeof(Sys_Menu);
-                        PropertyInfo[] userModelPropertys = userModelType.GetProperties();
+                        Type menuType = typeof(Sys_Menu);
+                        PropertyInfo[] menuProperties = menuType.GetProperties();
                         // Every Sys_Menu property whose name appears as a non-empty form field is
                         // overwritten, id included. Empty or absent fields keep their stored
                         // value, so a field cannot be cleared through this path.
-                        foreach (PropertyInfo p in userModelPropertys)
+                        foreach (PropertyInfo p in menuProperties)
                         {
                             string name = p.Name;
                             object val = context.Request.Form[name];
@@ -252,24 +252,24 @@ namespace obdalia.admin.page.ashx.menu
                                 {
                                     // Numbers are converted because form values arrive as strings.
                                     // Bad text throws and the request reports 500.
-                                    p.SetValue(user, Convert.ToInt32(val));
+                                    p.SetValue(systemMenu, Convert.ToInt32(val));
                                 }
                                 else if (p.PropertyType == typeof(decimal) || p.PropertyType == typeof(decimal?))
                                 {
-                                    p.SetValue(user, Convert.ToDecimal(val));
+                                    p.SetValue(systemMenu, Convert.ToDecimal(val));
                                 }
                                 else
                                 {
                                     // Any other property type receives the raw string, so
                                     // non-string properties other than int and decimal will fail
                                     // here.
-                                    p.SetValue(user, val);
+                                    p.SetValue(systemMenu, val);
                                 }
                             }
                         }
-                        menuDao.Update(user);
+                        menuDao.Update(systemMenu);
                         //添加一条操作日记
-                        SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.编辑, user, userOld);
+                        SetLog.SetOperLog(operLog, (context.Request.UrlReferrer ?? context.Request.Url).ToString().Split('/').Last().Split('?').First(), "菜单列表页面", (int)OperatorType.编辑, systemMenu, oldMenu);
                     }
                     else
                     {
