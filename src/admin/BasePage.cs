@@ -100,8 +100,8 @@ namespace obdalia.admin
         {
             if (flag)
             {
-                string idOut= HttpContext.Current.Request.Url.ToString().Split('/').Last().Split('?').First();
-                string menuUrl = idOut.Split('_').First() + "/" + idOut.Split('_').First() + "_list.aspx";
+                string pageName = HttpContext.Current.Request.Url.ToString().Split('/').Last().Split('?').First();
+                string menuUrl = pageName.Split('_').First() + "/" + pageName.Split('_').First() + "_list.aspx";
                 var menu = db.Sys_Menu.FirstOrDefault(m => m.menuUrl == menuUrl);                
                 string menuSn = menu == null ? "" : menu.menuSn;
             
@@ -109,7 +109,7 @@ namespace obdalia.admin
                 if (permission != null)
                 {
                     ///后台编辑界面权限过滤
-                    if (idOut.Split('_').Last() == "edit.aspx")
+                    if (pageName.Split('_').Last() == "edit.aspx")
                     {
                         ///admin_edit.aspx 添加权限 编辑权限
                         if (!permission.buttonIds.Contains(((int)OperatorType.add).ToString()) && !permission.buttonIds.Contains(((int)OperatorType.edit).ToString()))
@@ -118,7 +118,7 @@ namespace obdalia.admin
                         }
                     }
                     ///后台列表界面权限过滤
-                    if (idOut.Split('_').Last() == "list.aspx")
+                    if (pageName.Split('_').Last() == "list.aspx")
                     {
                         ///admin_list.aspx 浏览权限
                         if (!permission.buttonIds.Contains(((int)OperatorType.view).ToString()))

@@ -47,8 +47,8 @@ namespace obdalia.admin.page.ashx
     {
         if (flag)
         {
-            string idOut = HttpContext.Current.Request.Url.ToString().Split('/').Last().Split('?').First();
-            string menuUrl = idOut.Split('.').First() + "/" + idOut.Split('.').First() + "_list.aspx";
+            string pageName = HttpContext.Current.Request.Url.ToString().Split('/').Last().Split('?').First();
+            string menuUrl = pageName.Split('.').First() + "/" + pageName.Split('.').First() + "_list.aspx";
             var menu = db.Sys_Menu.FirstOrDefault(m => m.menuUrl == menuUrl);
             string menuSn = menu == null ? "" : menu.menuSn;
            
