@@ -37,10 +37,10 @@ namespace obdalia
         {
             if (!IsPostBack)
             {
-                string accessToke = GetAccessToken();
-                if (!string.IsNullOrEmpty(accessToke))
+                string accessToken = GetAccessToken();
+                if (!string.IsNullOrEmpty(accessToken))
                 {
-                    CreateWxCode(accessToke);
+                    CreateWxCode(accessToken);
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace obdalia
                 param += "}";
                 param += "}";
 
-                result = PostMoths(postUrl, param);
+                result = PostMethod(postUrl, param);
             }
             catch (Exception ex)
             {
@@ -135,7 +135,7 @@ namespace obdalia
         /// <param name="url"></param>
         /// <param name="param"></param>
         /// <returns></returns>
-        public static string PostMoths(string url, string param)
+        public static string PostMethod(string url, string param)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";

@@ -45,16 +45,16 @@ namespace obdalia.Filters
             if (!actionExecutedContext.Request.Properties.ContainsKey(Key))
                 return base.OnActionExecutedAsync(actionExecutedContext, cancellationToken);
 
-            var w = actionExecutedContext.Request.Properties[Key] as Stopwatch;
-            if (w != null)
+            var timer = actionExecutedContext.Request.Properties[Key] as Stopwatch;
+            if (timer != null)
             {
                 //停止监视
-                w.Stop();
+                timer.Stop();
                 //获取到Action的名称
-                var url = actionExecutedContext.ActionContext.ActionDescriptor.ActionName;
+                var actionName = actionExecutedContext.ActionContext.ActionDescriptor.ActionName;
                 //获取到所属的控制器名称
                 var controller = actionExecutedContext.ActionContext.ActionDescriptor.ControllerDescriptor.ControllerName;
-                var content = string.Format("controller：【{0}】 - action：【{1}】 take: {2} ms", controller, url, w.Elapsed.TotalMilliseconds);
+                var content = string.Format("controller：【{0}】 - action：【{1}】 take: {2} ms", controller, actionName, timer.Elapsed.TotalMilliseconds);
                 //将内容打印到输出窗口
                 Debug.Print(content);
 

@@ -127,8 +127,8 @@ namespace obdalia.admin.page.role
                 }
                 if (operatorState)
                 {
-                    string todoUrl = HttpContext.Current.Request.Url.Query;
-                    Response.Redirect("role_list.aspx" + todoUrl);
+                    string url = HttpContext.Current.Request.Url.Query;
+                    Response.Redirect("role_list.aspx" + url);
                 }
             }
             catch (Exception ex)
