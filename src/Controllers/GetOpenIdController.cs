@@ -49,7 +49,7 @@ namespace obdalia.Controllers
                 GetOpenIdResult openIdResult = JsonConvert.DeserializeObject<GetOpenIdResult>(jsonStr);
                 if (openIdResult.openId != null)
                 {
-                    HttpRuntime.Cache.Insert("openId" + Request.Headers.GetValues("staffid").First(), openIdResult.openId);
+                    HttpRuntime.Cache.Insert(OpenIdCacheKey(), openIdResult.openId);
                 }
             }
             catch (Exception ex)
@@ -78,7 +78,7 @@ namespace obdalia.Controllers
             {
                 bool operatorState = false;
                 //只能授权微信为该工号返回的openId
-                if (string.IsNullOrEmpty(entity.openId) || entity.openId != (string)HttpRuntime.Cache.Get("openId" + Request.Headers.GetValues("staffid").First()))
+                if (string.IsNullOrEmpty(entity.openId) || entity.openId != (string)HttpRuntime.Cache.Get(OpenIdCacheKey()))
                 {
                     _state = (int)StatusCodeEnum.NotPermission_1003; _msg = StatusCodeEnum.NotPermission_1003.GetEnumText();
                     return result;
@@ -130,6 +130,14 @@ namespace obdalia.Controllers
         }
 
         #region 公用方法
+        /// <summary>
+        /// 微信为调用方工号返回的openId在缓存中的键
+        /// </summary>
+        private string OpenIdCacheKey()
+        {
+            return "openId" + Request.Headers.GetValues("staffid").First();
+        }
+
         /// <summary>
         /// 给对象赋值
         /// </summary>
